@@ -10,13 +10,8 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using cncNetcodec;
-using cncNetcodec.codecArchitecture;
-using cncNetcodec.compression;
-using cncNetcodec.utils;
 using UPnPSharp;
-using cncNetcodec.packets.decode;
-using cncNetcodec.sockets;
+using static DrasaNia.cncNetcodec.packets.decode;
 
 namespace DrasaNia {
     public class drasaNiaForm : Form {
