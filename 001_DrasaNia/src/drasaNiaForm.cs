@@ -413,7 +413,7 @@ namespace DrasaNia {
 
                         if (a.IPDestAddr.Equals(-1))
                         {
-                            if (new IPAddress((long)a.IPSrcAddr).Equals(myInternalAddress))
+                            if (new IPAddress((long)(uint)a.IPSrcAddr).Equals(myInternalAddress))
                             {
                                 foreach (drasaNiaClient myClient in myClientList.ToArray())
                                 {
