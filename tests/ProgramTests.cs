@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using DrasaNia;
+using Xunit;
+
+public class ProgramTests
+{
+	static Process mono(string exe, string arguments, string folder)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments);
+		start.WorkingDirectory = folder;
+		start.UseShellExecute = false;
+		return Process.Start(start);
+	}
+
+	// Runs DrasaNia.exe from its output folder, as a user would, beside the stand-in servers.
+	[Fact]
+	public void theProgramJoinsTheLobby()
+	{
+		string here = Path.GetDirectoryName(typeof(ProgramTests).Assembly.Location);
+		string folder = here.Replace(Path.Combine("tests", "bin"), Path.Combine("001_DrasaNia", "bin"));
+		drasaNiaXml settings = new drasaNiaXml();
+		Process server = mono(Path.Combine(here, "StandInServer.exe"), "120", folder);
+		Process program = null;
+		try
+		{
+			TcpClient player = new TcpClient();
+			DateTime deadline = DateTime.Now.AddSeconds(60);
+			while (!player.Connected)
+			{
+				try
+				{
+					player.Connect(settings.DRASANIA_DATABASE_HOST, settings.DRASANIA_DATABASE_PORT);
+				}
+				catch (SocketException)
+				{
+					Assert.True(DateTime.Now < deadline, "the stand-in lobby never answered");
+					Thread.Sleep(200);
+				}
+			}
+			program = mono(Path.Combine(folder, "DrasaNia.exe"), "", folder);
+			Socket lobby = player.Client;
+			lobby.Send(Encoding.ASCII.GetBytes("u@500:tester:secret:127.0.0.1:5001" + "8"));
+			byte[] reply = new byte[1024];
+			string players = "";
+			while (!players.Contains("@" + settings.DRASANIA_USER_NAME + ":") && DateTime.Now < deadline)
+			{
+				players = Encoding.ASCII.GetString(reply, 0, lobby.Receive(reply));
+				Thread.Sleep(200);
+				lobby.Send(Encoding.ASCII.GetBytes("8"));
+			}
+			Assert.Contains("@tester:127.0.0.1:5001", players);
+			Assert.Contains("@" + settings.DRASANIA_USER_NAME + ":127.0.0.1:" + settings.DRASANIA_USER_PORT, players);
+			player.Close();
+		}
+		finally
+		{
+			if (program != null)
+				program.Kill();
+			server.Kill();
+		}
+	}
+}

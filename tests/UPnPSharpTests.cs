@@ -1,0 +1,32 @@
+using System.Linq;
+using NATUPNPLib;
+using Xunit;
+
+public class UPnPSharpTests
+{
+	static int[] mapped(string protocol)
+	{
+		return new UPnPNATClass().StaticPortMappingCollection.Cast<IStaticPortMapping>()
+			.Where(m => m.Protocol == protocol).Select(m => m.ExternalPort).OrderBy(p => p).ToArray();
+	}
+
+	[Fact]
+	public void mapsAndUnmapsOnePort()
+	{
+		UPnPSharp.UPnPSharp forwarder = new UPnPSharp.UPnPSharp(5000, 5000, "UDP", true, "DrasaNia.exe");
+		forwarder.UpnpAddEntry();
+		Assert.Equal(new[] { 5000 }, mapped("UDP"));
+		forwarder.UpnpRemoveEntry();
+		Assert.Empty(mapped("UDP"));
+	}
+
+	[Fact]
+	public void mapsAndUnmapsARangeGivenHighEndFirst()
+	{
+		UPnPSharp.UPnPSharp forwarder = new UPnPSharp.UPnPSharp("TCP", 6003, 6000, true, "range");
+		forwarder.UpnpAddRange();
+		Assert.Equal(new[] { 6000, 6001, 6002, 6003 }, mapped("TCP"));
+		forwarder.UpnpRemoveRange();
+		Assert.Empty(mapped("TCP"));
+	}
+}
