@@ -510,6 +510,8 @@ namespace DrasaNia {
         /// </summary>
         public void closeApplication() {
             disconnect();
+            // Mono's tray icon, left shown, hangs or crashes the exit below.
+            drasaNiaTray.Visible = false;
             this.Hide();
             Dispose(true);
             Environment.Exit(1);
