@@ -9,22 +9,27 @@ using Xunit;
 
 public class ProgramTests
 {
-	static Process mono(string exe, string arguments, string folder)
+	static Process mono(string exe, string arguments, string folder, StringBuilder output)
 	{
 		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments);
 		start.WorkingDirectory = folder;
 		start.UseShellExecute = false;
-		return Process.Start(start);
+		start.RedirectStandardOutput = true;
+		Process process = Process.Start(start);
+		process.OutputDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
+		process.BeginOutputReadLine();
+		return process;
 	}
 
 	// Runs DrasaNia.exe from its output folder, as a user would, beside the stand-in servers.
 	[Fact]
-	public void theProgramJoinsTheLobby()
+	public void theProgramMapsItsPortAndJoinsTheLobby()
 	{
 		string here = Path.GetDirectoryName(typeof(ProgramTests).Assembly.Location);
 		string folder = here.Replace(Path.Combine("tests", "bin"), Path.Combine("001_DrasaNia", "bin"));
 		drasaNiaXml settings = new drasaNiaXml();
-		Process server = mono(Path.Combine(here, "StandInServer.exe"), "120", folder);
+		StringBuilder output = new StringBuilder();
+		Process server = mono(Path.Combine(here, "StandInServer.exe"), "120", folder, new StringBuilder());
 		Process program = null;
 		try
 		{
@@ -42,7 +47,7 @@ public class ProgramTests
 					Thread.Sleep(200);
 				}
 			}
-			program = mono(Path.Combine(folder, "DrasaNia.exe"), "", folder);
+			program = mono(Path.Combine(folder, "DrasaNia.exe"), "", folder, output);
 			Socket lobby = player.Client;
 			lobby.Send(Encoding.ASCII.GetBytes("u@500:tester:secret:127.0.0.1:5001" + "8"));
 			byte[] reply = new byte[1024];
@@ -56,6 +61,8 @@ public class ProgramTests
 			Assert.Contains("@tester:127.0.0.1:5001", players);
 			Assert.Contains("@" + settings.DRASANIA_USER_NAME + ":127.0.0.1:" + settings.DRASANIA_USER_PORT, players);
 			player.Close();
+			lock (output)
+				Assert.Contains("UPnP port mapping added: " + settings.DRASANIA_USER_PORT + " UDP", output.ToString());
 		}
 		finally
 		{
