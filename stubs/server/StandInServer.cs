@@ -103,9 +103,10 @@ namespace StandInServer
 						bool polled = text.EndsWith("8");
 						string[] fields = text.Substring(2, text.Length - (polled ? 3 : 2)).Split(':');
 						name = fields[1];
+						string address = fields[3] + ":" + fields[4];
 						lock (myPlayers)
-							myPlayers[name] = fields[3] + ":" + fields[4];
-						Console.WriteLine("Lobby: " + name + " registered at " + fields[3] + ":" + fields[4]);
+							myPlayers[name] = address;
+						Console.WriteLine("Lobby: " + name + " registered at " + address);
 						sendPortCheck(fields[3], int.Parse(fields[4]));
 						if (!polled)
 							continue;
