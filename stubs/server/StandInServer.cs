@@ -1,7 +1,8 @@
 // Stand-in for the three servers drasaNia.xml names, which are outside the project: the update host
 // (serves the files of update/), the page that tells a caller its external address, and the lobby
 // server (the database host and port). Run it in the folder that holds drasaNia.xml, which gives
-// their addresses; it ends by itself after the seconds given as its argument, if any.
+// their addresses, read through the program's own drasaNiaXml; it ends by itself after the seconds
+// given as its argument, if any.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +10,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Xml;
 
 namespace StandInServer
 {
@@ -21,16 +21,14 @@ namespace StandInServer
 
 		static void Main(string[] args)
 		{
-			XmlDocument settings = new XmlDocument();
-			settings.Load("drasaNia.xml");
-			string updateHost = settings.SelectSingleNode("/drasaNia/user/updateclienthost").InnerText;
-			myExternalIpPage = settings.SelectSingleNode("/drasaNia/user/externalip").InnerText;
+			DrasaNia.drasaNiaXml settings = new DrasaNia.drasaNiaXml();
+			string updateHost = settings.DRASANIA_USER_UPDATECLIENTHOST;
+			myExternalIpPage = settings.DRASANIA_USER_EXTERNALIP;
 			HttpListener http = new HttpListener();
 			http.Prefixes.Add(updateHost);
 			http.Prefixes.Add(myExternalIpPage);
 			http.Start();
-			TcpListener lobby = new TcpListener(IPAddress.Parse(settings.SelectSingleNode("/drasaNia/database/host").InnerText),
-				int.Parse(settings.SelectSingleNode("/drasaNia/database/port").InnerText));
+			TcpListener lobby = new TcpListener(IPAddress.Parse(settings.DRASANIA_DATABASE_HOST), settings.DRASANIA_DATABASE_PORT);
 			lobby.Start();
 			Console.WriteLine("Stand-in servers: updates " + updateHost + ", external address " + myExternalIpPage + ", lobby " + lobby.LocalEndpoint);
 
