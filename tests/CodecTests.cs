@@ -104,6 +104,12 @@ public class CodecTests
 		Assert.Equal(0, methods.dotToIntIP(""));
 	}
 
+	[Fact]
+	public void getUshortArrayPadsAnOddByteCountToOneMoreWord()
+	{
+		Assert.Equal(new ushort[] { 0x0201, 0x0003 }, methods.getUshortArray(new byte[] { 1, 2, 3 }));
+	}
+
 	static byte[] sub(byte[] b, int start, int length)
 	{
 		byte[] r = new byte[length];

@@ -15,11 +15,13 @@ public class ListTests
 
 		list.fillList(buffer);
 
-		Assert.Equal(2, list.Count);
+		Assert.Equal(3, list.Count);
 		drasaNiaClient alice = (drasaNiaClient)list[0];
 		Assert.Equal("alice", alice.myName);
 		Assert.Equal(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("10.0.0.1"), 5000), alice.myEndPoint);
-		Assert.Equal("eve", ((drasaNiaClient)list[1]).myName);
+		// A port above 32767 is as good as any other.
+		Assert.Equal(40000, ((drasaNiaClient)list[1]).myIPEndPoint.Port);
+		Assert.Equal("eve", ((drasaNiaClient)list[2]).myName);
 
 		list.fillList(new byte[16]);
 		Assert.Empty(list);

@@ -28,12 +28,15 @@ namespace DrasaNia
 				// count goes below zero.
 				while (true)
 				{
-					// Walks a snapshot so Remove does not invalidate the enumeration.
+					// Walks a snapshot so Remove does not invalidate the enumeration; the lock keeps out
+					// the adds and removes of the receiving thread.
+					lock(SyncRoot)
 					foreach(drasaNiaServer name in ToArray())
 					{
-						// no keepalives left, drop the server
+						// no keepalives left, stop its countdown and drop the server
 						if(name.myKeepAliveCurrent<0)
 						{
+							name.stop();
 							Remove(name);
 						}
 					}
@@ -52,6 +55,8 @@ namespace DrasaNia
 	    	{
 	    		// Names are unique: a second add of the same name returns false without starting
 	    		// another timer.
+	    		lock(SyncRoot)
+	    		{
 	    		foreach(drasaNiaServer s in ToArray())
 	    		{
 	    			if(s.myName.Equals(serverName))
@@ -61,6 +66,7 @@ namespace DrasaNia
 	    		// The countdown starts before the server is visible in the list.
 	    		cs.start();
 	    		Add(cs);
+	    		}
 	    		return true;
 	    	}
 	    	catch(Exception)
@@ -74,6 +80,7 @@ namespace DrasaNia
 		{
 			try
 			{
+				lock(SyncRoot)
 				foreach(drasaNiaServer s in ToArray())
 	    		{
 	    			if(s.myName.Equals(serverName))
@@ -92,6 +99,7 @@ namespace DrasaNia
 		
 		public drasaNiaServer getServer(string serverName)
 		{
+			lock(SyncRoot)
 	    	foreach(drasaNiaServer s in ToArray())
 	    	{
 				if(s.myName.Equals(serverName))
@@ -102,6 +110,7 @@ namespace DrasaNia
 		
 	    public bool serverExists(string serverName)
 	    {
+			lock(SyncRoot)
 		    foreach(drasaNiaServer s in ToArray())
     		{
 				if(s.myName.Equals(serverName))
@@ -136,7 +145,8 @@ namespace DrasaNia
 		{
 			// Runs on a thread-pool thread once a second; reset() must be called on each keepalive
 			// to keep the server listed.
-			myKeepAliveCurrent--;
+			// Interlocked, so a reset() on the receiving thread is not overwritten.
+			Interlocked.Decrement(ref myKeepAliveCurrent);
 		}
 		
 		public void reset()

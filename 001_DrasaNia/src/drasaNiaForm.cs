@@ -43,6 +43,8 @@ namespace DrasaNia {
         public static Thread myDatabaseThread;
         public static Socket myDatabaseSocket;
         public static Socket myPortCheckerSocket;
+        public static Socket mySendingSocket;
+        public static Socket myReceivingSocket;
         public static UPnPSharp.UPnPSharp myPortForwarder;
         public static IPEndPoint myReceivingEndPoint;
         public static IPAddress myExternalAddress;
@@ -222,7 +224,7 @@ namespace DrasaNia {
             //Find CnC95 if not already set
             if (myXMLSettings.DRASANIA_USER_GAMEPATH.Trim().Length.Equals(0)) {
                 Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Westwood\\Command & Conquer Windows 95 Edition");
-                if (rk != null) {
+                if (rk != null && rk.GetValue("InstallPath") != null) {
                     myGamePath = rk.GetValue("InstallPath").ToString();
                     ToolStripItem[] tsi = drasaNiaMenu.Items.Find("Launch", true);
                     tsi[0].Enabled = true;
@@ -309,6 +311,10 @@ namespace DrasaNia {
         /// </summary>
         public void connect() {
             try {
+                // The sockets of the last start or connect are closed before they are replaced.
+                myDatabaseSocket.Close();
+                mySendingSocket?.Close();
+                myReceivingSocket?.Close();
                 myDatabaseSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 myDatabaseThread = new Thread (databaseWorkerRun);
                 myDatabaseThread.Start ();
@@ -355,7 +361,11 @@ namespace DrasaNia {
 
                     byte[] recievedClientList = new byte[ (int)myXMLSettings.DRASANIA_USER_BUFFERSIZE ];
                     myDatabaseSocket.Send(new byte[]{(byte)'8'});
-                    myDatabaseSocket.Receive(recievedClientList);
+                    int received = myDatabaseSocket.Receive(recievedClientList);
+                    // The list can come in several segments: read on while more of it arrives.
+                    while (received < recievedClientList.Length && myDatabaseSocket.Poll(100000, SelectMode.SelectRead) && myDatabaseSocket.Available > 0) {
+                        received += myDatabaseSocket.Receive(recievedClientList, received, recievedClientList.Length - received, SocketFlags.None);
+                    }
                     myClientList.fillList(recievedClientList);
                     drasaNiaTray.Text = "Players: " + myClientList.Count;
                     checkIfPortForwarded();
@@ -363,6 +373,7 @@ namespace DrasaNia {
                 }
             }
             catch (Exception ex) {
+                myConnected = false;
                 drasaNiaTray.Text = "Disconnected, double click to reconnect";
                 debug("databaseWorkerRun()-" + ex.Message);
             }
@@ -375,8 +386,8 @@ namespace DrasaNia {
         /// </summary>
         private void myReceiveWorkerRun() {
             try {
-                Socket mySendingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                Socket myReceivingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.IP);
+                mySendingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                myReceivingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.IP);
                 myReceivingSocket.Bind(new IPEndPoint(myInternalAddress, 0));
                 myReceivingSocket.SetSocketOption (SocketOptionLevel.IP, SocketOptionName.AcceptConnection, true);
                 byte[] byTrue = new byte[4] { 1, 0, 0, 0 };
@@ -397,9 +408,10 @@ namespace DrasaNia {
         /// Checks is performed to follow the C&C95 packet protocol
         /// </summary>
         private void onReceive(IAsyncResult ar) {
+            drasaNiaMessage myMessage = ((drasaNiaMessage)ar.AsyncState);
+            int read = -1;
             try {
-                drasaNiaMessage myMessage = ((drasaNiaMessage)ar.AsyncState);
-                int read = myMessage.myRecievingSocket.EndReceive(ar);
+                read = myMessage.myRecievingSocket.EndReceive(ar);
 
                 //Normal CnC95 packet
                 if (!read.Equals(0))
@@ -451,6 +463,15 @@ namespace DrasaNia {
             }
             catch (Exception ex) {
                 debug("OnReceive:" + ex.Message);
+                // A packet that fails to be handled must not end the capture; a closed socket does.
+                if (read >= 0) {
+                    try {
+                        myMessage.resetBuffer();
+                        myMessage.myRecievingSocket.BeginReceive(myMessage.myBuffer, 0, myMessage.myBuffer.Length, SocketFlags.None, new AsyncCallback(onReceive), myMessage);
+                    }
+                    catch (Exception) {
+                    }
+                }
             }
         }
         #endregion onReceive()

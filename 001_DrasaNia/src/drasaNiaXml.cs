@@ -68,12 +68,12 @@ namespace DrasaNia
 		}
 
 		
-		public short DRASANIA_USER_PORT
+		public ushort DRASANIA_USER_PORT
 		{
 			get
 			{
-				// Values above 32767 throw OverflowException.
-				return short.Parse(myDocumentElement.SelectSingleNode("/drasaNia/user/port").InnerText);
+				// Values above 65535 throw OverflowException.
+				return ushort.Parse(myDocumentElement.SelectSingleNode("/drasaNia/user/port").InnerText);
 			}
 			set
 			{
@@ -225,11 +225,11 @@ namespace DrasaNia
 			}
 		}
 
-		public short DRASANIA_DATABASE_PORT
+		public ushort DRASANIA_DATABASE_PORT
 		{
 			get
 			{
-				return short.Parse(myDocumentElement.SelectSingleNode("/drasaNia/database/port").InnerText);
+				return ushort.Parse(myDocumentElement.SelectSingleNode("/drasaNia/database/port").InnerText);
 			}
 			set
 			{

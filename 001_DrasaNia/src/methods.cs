@@ -60,7 +60,7 @@ namespace DrasaNia
 			int Length = b.Length/2;
 			if(b.Length%2!=0)
 			{
-				Length = b.Length+2;
+				Length = b.Length/2+1;
 			}
 			ushort[] u = new ushort[Length];
 			Buffer.BlockCopy(b, 0,u, 0, b.Length);
