@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using NATUPNPLib;
 using Xunit;
@@ -17,6 +18,27 @@ public class UPnPSharpTests
 		forwarder.UpnpAddEntry();
 		Assert.Equal(new[] { 5000 }, mapped("UDP"));
 		forwarder.UpnpRemoveEntry();
+		Assert.Empty(mapped("UDP"));
+	}
+
+	[Fact]
+	public void anotherMachinesMappingDoesNotLendItsAddress()
+	{
+		IStaticPortMappingCollection router = new UPnPNATClass().StaticPortMappingCollection;
+		router.Add(7000, "TCP", 7000, "192.0.2.77", true, "another machine");
+		UPnPSharp.UPnPSharp forwarder = new UPnPSharp.UPnPSharp(5000, 5000, "UDP", true, "DrasaNia.exe");
+		forwarder.UpnpAddEntry();
+		router.Remove(7000, "TCP");
+		string mine = router.Cast<IStaticPortMapping>().Single().InternalClient;
+		forwarder.UpnpRemoveEntry();
+		Assert.NotEqual("192.0.2.77", mine);
+	}
+
+	[Fact]
+	public void addsTellTheCallerWhatTheyCouldNotMap()
+	{
+		Assert.Throws<NullReferenceException>(() => new UPnPSharp.UPnPSharp(5000, 5000, "UDP", true, "one").UpnpAddRange());
+		Assert.Throws<NullReferenceException>(() => new UPnPSharp.UPnPSharp("UDP", 6000, 6001, true, "range").UpnpAddEntry());
 		Assert.Empty(mapped("UDP"));
 	}
 

@@ -92,6 +92,8 @@ namespace UPnPSharp
             }
             catch
             {
+                // Treated as no router, as above.
+                uNat = null;
             }
         }
 
@@ -138,10 +140,11 @@ namespace UPnPSharp
             }
             catch
             {
+                uNat = null;
             }
         }
 
-        // grab internal ip from first non "(null)" entry in upnp collection
+        // grab internal ip from first non "(null)" entry in upnp collection that is an address of this host
         // if fail grab internal ip from method
         private string UpnpGetInternalIP()
         {
@@ -162,7 +165,8 @@ namespace UPnPSharp
                         {
                             // check for non "(null)" value
                             // strange but (null) has spaces
-                            if (port_map.InternalClient.Trim() != "(null)")
+                            // another machine's entry holds that machine's address, so it is passed over
+                            if (port_map.InternalClient.Trim() != "(null)" && Array.Exists(Dns.GetHostAddresses(Dns.GetHostName()), a => a.ToString() == port_map.InternalClient.Trim()))
                             {
                                 temp = port_map.InternalClient;
                                 return temp;
@@ -173,8 +177,8 @@ namespace UPnPSharp
                 }
             }
             catch {}
-            // Reached when there is no router, the collection is empty, every entry is "(null)",
-            // or reading the collection throws.
+            // Reached when there is no router, the collection is empty, every entry is "(null)" or
+            // another machine's, or reading the collection throws.
             return getInternalIP();
         }
 
@@ -265,7 +269,7 @@ namespace UPnPSharp
         }
 
         /// <summary>
-        /// Errors from the router are swallowed, so a failed add leaves no trace for the caller.
+        /// Errors from the router reach the caller.
         /// </summary>
         public void UpnpAddEntry()
         {
@@ -291,6 +295,7 @@ namespace UPnPSharp
             }
             catch
             {
+                throw;
             }
         }
 
@@ -323,12 +328,12 @@ namespace UPnPSharp
                 if (uNat != null)
                 {
                     int i = 0;
-                    // Throws into the empty catch if this instance was built for a single port,
-                    // since rangeMap is then null.
+                    // Throws to the caller if this instance was built for a single port, since
+                    // rangeMap is then null.
                     foreach (UPnPSharpMap map in rangeMap)
                     {
-                        // An exception on one port stops the loop, leaving earlier ports mapped
-                        // and later ones not.
+                        // An exception on one port stops the loop and reaches the caller, leaving
+                        // earlier ports mapped and later ones not.
                         uNat.StaticPortMappingCollection.Add(
                         map.getExternalPort(),
                         map.getProtocol(),
@@ -347,6 +352,7 @@ namespace UPnPSharp
             }
             catch
             {
+                throw;
             }
         }
 
@@ -358,7 +364,8 @@ namespace UPnPSharp
                 {
                     foreach (UPnPSharpMap map in rangeMap)
                     {
-                        // As with adding, a failure on one port abandons the rest of the range.
+                        // As with adding, a failure on one port abandons the rest of the range and
+                        // reaches the caller.
                         uNat.StaticPortMappingCollection.Remove(map.getExternalPort(),map.getProtocol());
                     }
                 }
@@ -369,6 +376,7 @@ namespace UPnPSharp
             }
             catch
             {
+                throw;
             }
         }
     }
