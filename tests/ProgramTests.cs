@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using DrasaNia;
+using Microsoft.Win32;
 using Xunit;
 
 public class ProgramTests
@@ -31,6 +32,7 @@ public class ProgramTests
 		StringBuilder output = new StringBuilder();
 		Process server = mono(Path.Combine(here, "StandInServer.exe"), "120", folder, new StringBuilder());
 		Process program = null;
+		bool madeGameKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Westwood") == null;
 		try
 		{
 			TcpClient player = new TcpClient();
@@ -47,6 +49,9 @@ public class ProgramTests
 					Thread.Sleep(200);
 				}
 			}
+			// The game's key without its install path, as an uninstall can leave it, must not stop the start.
+			if (madeGameKey)
+				Registry.LocalMachine.CreateSubKey("SOFTWARE\\Westwood\\Command & Conquer Windows 95 Edition").Close();
 			program = mono(Path.Combine(folder, "DrasaNia.exe"), "", folder, output);
 			Socket lobby = player.Client;
 			lobby.Send(Encoding.ASCII.GetBytes("u@500:tester:secret:127.0.0.1:5001" + "8"));
@@ -66,6 +71,8 @@ public class ProgramTests
 		}
 		finally
 		{
+			if (madeGameKey)
+				Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Westwood", false);
 			if (program != null)
 				program.Kill();
 			server.Kill();
