@@ -160,13 +160,15 @@ namespace UPnPSharp
                     // check to see if collection has entries
                     if (coll.Count > 0)
                     {
+                        // this host's addresses, looked up once for all entries
+                        IPAddress[] mine = Dns.GetHostAddresses(Dns.GetHostName());
                         // step through collection entries
                         foreach (IStaticPortMapping port_map in coll)
                         {
                             // check for non "(null)" value
                             // strange but (null) has spaces
                             // another machine's entry holds that machine's address, so it is passed over
-                            if (port_map.InternalClient.Trim() != "(null)" && Array.Exists(Dns.GetHostAddresses(Dns.GetHostName()), a => a.ToString() == port_map.InternalClient.Trim()))
+                            if (port_map.InternalClient.Trim() != "(null)" && Array.Exists(mine, a => a.ToString() == port_map.InternalClient.Trim()))
                             {
                                 temp = port_map.InternalClient;
                                 return temp;
