@@ -27,7 +27,7 @@ public class ProgramTests
 	public void theProgramMapsItsPortAndJoinsTheLobby()
 	{
 		string here = Path.GetDirectoryName(typeof(ProgramTests).Assembly.Location);
-		string folder = here.Replace(Path.Combine("tests", "bin"), Path.Combine("001_DrasaNia", "bin"));
+		string folder = here.Replace(Path.Combine("tests", "bin"), Path.Combine("DrasaNia", "bin"));
 		drasaNiaXml settings = new drasaNiaXml();
 		StringBuilder output = new StringBuilder();
 		Process server = mono(Path.Combine(here, "StandInServer.exe"), "120", folder, new StringBuilder());
