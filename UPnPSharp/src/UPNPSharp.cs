@@ -133,8 +133,7 @@ namespace UPnPSharp
                     for (int i = 0; i < length + 1; i++)
                     {
                         // Each entry uses the same port number inside and outside the router.
-                        UPnPSharpMap port_map = new UPnPSharpMap(iip, port[0] + i, eip, port[0] + i, protocol, enabled, programName);
-                        rangeMap[i] = port_map;
+                        rangeMap[i] = new UPnPSharpMap(iip, port[0] + i, eip, port[0] + i, protocol, enabled, programName);
                     }
                 }
             }
@@ -149,7 +148,6 @@ namespace UPnPSharp
         private string UpnpGetInternalIP()
         {
             IStaticPortMappingCollection coll;
-            string temp;
             try
             {
                 // check to see if instance is not "null"
@@ -170,8 +168,7 @@ namespace UPnPSharp
                             // another machine's entry holds that machine's address, so it is passed over
                             if (port_map.InternalClient.Trim() != "(null)" && Array.Exists(mine, a => a.ToString() == port_map.InternalClient.Trim()))
                             {
-                                temp = port_map.InternalClient;
-                                return temp;
+                                return port_map.InternalClient;
                             }
                         
                         }
@@ -189,7 +186,6 @@ namespace UPnPSharp
         private string UpnpGetExternalIP()
         {
             IStaticPortMappingCollection coll;
-            string temp;
 
             try
             {
@@ -207,8 +203,7 @@ namespace UPnPSharp
                             // check for non "(null)" value
                             if (port_map.ExternalIPAddress != "(null)")
                             {
-                                temp = port_map.ExternalIPAddress;
-                                return temp;
+                                return port_map.ExternalIPAddress;
                             }
                         }
                     }
@@ -226,9 +221,7 @@ namespace UPnPSharp
                 string strHostName = Dns.GetHostName();
                 // Only the first address of the host is used; on a machine with several adapters
                 // it may not be the one the router sees.
-                IPAddress ipaddress = Dns.GetHostByName(strHostName).AddressList[0];
-                strHostName = ipaddress.ToString();
-                return strHostName;
+                return Dns.GetHostByName(strHostName).AddressList[0].ToString();
             }
             catch {}
             // An empty string means no address was found; callers still build mappings with it.
