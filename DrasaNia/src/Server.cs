@@ -31,13 +31,13 @@ namespace DrasaNia
 					// Walks a snapshot so Remove does not invalidate the enumeration; the lock keeps out
 					// the adds and removes of the receiving thread.
 					lock(SyncRoot)
-					foreach(drasaNiaServer name in ToArray())
+					foreach(drasaNiaServer server in ToArray())
 					{
 						// no keepalives left, stop its countdown and drop the server
-						if(name.myKeepAliveCurrent<0)
+						if(server.myKeepAliveCurrent<0)
 						{
-							name.stop();
-							Remove(name);
+							server.stop();
+							Remove(server);
 						}
 					}
 					System.Threading.Thread.Sleep(1000);

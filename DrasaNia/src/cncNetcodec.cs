@@ -203,7 +203,7 @@ namespace DrasaNia
                     public Int16 packetPort;
                     public Int16 packetHeaderEnd;
                     public byte packetDataId;
-                    public byte[] packerDataName;
+                    public byte[] packetDataName;
 
                     public broadCastTwo(byte[] packet)
                     {
@@ -218,7 +218,7 @@ namespace DrasaNia
                         packetPort = r.ReadInt16();
                         packetHeaderEnd = r.ReadInt16();
                         packetDataId = r.ReadByte();
-                        packerDataName = r.ReadBytes(11);
+                        packetDataName = r.ReadBytes(11);
                     }
                 }
 
@@ -232,7 +232,7 @@ namespace DrasaNia
                     public Int16 packetPort;
                     public Int16 packetHeaderEnd;
                     public byte packetDataId;
-                    public byte[] packerDataName;
+                    public byte[] packetDataName;
                     public string packetDataNameString;
                     public byte packetDataSide;
                     public byte packetDataColour;
@@ -250,10 +250,10 @@ namespace DrasaNia
                         packetPort = r.ReadInt16();
                         packetHeaderEnd = r.ReadInt16();
                         packetDataId = r.ReadByte();
-                        packerDataName = r.ReadBytes(11);
+                        packetDataName = r.ReadBytes(11);
                         // The name slot is fixed at 11 bytes, so trailing NULs from shorter names
                         // stay in the string. Trim them before comparing names.
-                        packetDataNameString = Encoding.ASCII.GetString(packerDataName);
+                        packetDataNameString = Encoding.ASCII.GetString(packetDataName);
                         // The byte between name and side is discarded. It matches dataPadOne in
                         // encode.joinRequestReply, which is always written as 0.
                         r.ReadByte();
@@ -581,7 +581,7 @@ namespace DrasaNia
                         packetSource = src;
                         packetDestination = dst;
                         packetPort = IPAddress.HostToNetworkOrder(port);
-                        packetInfoEnd = cncNetcodec.packets.encode.infoEnd; ;
+                        packetInfoEnd = cncNetcodec.packets.encode.infoEnd;
                         dataId = 3;
                         dataName = name;
                         dataPadOne = 0;
@@ -644,7 +644,7 @@ namespace DrasaNia
                         packetSource = 0;
                         packetDestination = dst;
                         packetPort = IPAddress.HostToNetworkOrder(port);
-                        packetInfoEnd = cncNetcodec.packets.encode.infoEnd; ;
+                        packetInfoEnd = cncNetcodec.packets.encode.infoEnd;
                         dataId = 5;
                         dataName = name;
                         dataPadOne = 0;
