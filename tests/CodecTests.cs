@@ -32,7 +32,7 @@ public class CodecTests
 
 		Assert.Equal(-1, a.IPDestAddr);
 		// The relay takes the source as the unsigned value it is.
-		Assert.Equal(IPAddress.Parse("192.168.1.200"), new IPAddress((long)(uint)a.IPSrcAddr));
+		Assert.Equal(IPAddress.Parse("192.168.1.200"), new IPAddress((uint)a.IPSrcAddr));
 		Assert.Equal(encode.serverPacket, a.CNCpacketDirection);
 		Assert.Equal(10, a.dataType);
 		Assert.Equal("alice", a.dataSender.TrimEnd('\0'));

@@ -220,7 +220,7 @@ namespace DrasaNia {
         /// Set initial objects
         /// </summary>
         private void initilizeObjects() {
-            myPortForwarder = new UPnPSharp.UPnPSharp((int)myXMLSettings.DRASANIA_USER_PORT,(int)myXMLSettings.DRASANIA_USER_PORT,"UDP",true, myXMLSettings.DRASANIA_USER_UPDATECLIENTEXE);
+            myPortForwarder = new UPnPSharp.UPnPSharp(myXMLSettings.DRASANIA_USER_PORT,myXMLSettings.DRASANIA_USER_PORT,"UDP",true, myXMLSettings.DRASANIA_USER_UPDATECLIENTEXE);
             //Find CnC95 if not already set
             if (myXMLSettings.DRASANIA_USER_GAMEPATH.Trim().Length.Equals(0)) {
                 Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Westwood\\Command & Conquer Windows 95 Edition");
@@ -352,14 +352,14 @@ namespace DrasaNia {
         private void databaseWorkerRun() {
             try {
                 drasaNiaTray.Text = "Connecting... Please wait";
-                myDatabaseSocket.Connect(myXMLSettings.DRASANIA_DATABASE_HOST, (int)myXMLSettings.DRASANIA_DATABASE_PORT);
+                myDatabaseSocket.Connect(myXMLSettings.DRASANIA_DATABASE_HOST, myXMLSettings.DRASANIA_DATABASE_PORT);
                 myConnected = true;
                 drasaNiaTray.Icon = new Icon(this.GetType(), "connected.ico");
 
                 myDatabaseSocket.Send(myClientDetails);
                 while (myConnected) {
 
-                    byte[] recievedClientList = new byte[ (int)myXMLSettings.DRASANIA_USER_BUFFERSIZE ];
+                    byte[] recievedClientList = new byte[ myXMLSettings.DRASANIA_USER_BUFFERSIZE ];
                     myDatabaseSocket.Send(new byte[]{(byte)'8'});
                     int received = myDatabaseSocket.Receive(recievedClientList);
                     // The list can come in several segments: read on while more of it arrives.
@@ -369,7 +369,7 @@ namespace DrasaNia {
                     myClientList.fillList(recievedClientList);
                     drasaNiaTray.Text = "Players: " + myClientList.Count;
                     checkIfPortForwarded();
-                    Thread.Sleep((int)myXMLSettings.DRASANIA_USER_UPDATERATE);
+                    Thread.Sleep(myXMLSettings.DRASANIA_USER_UPDATERATE);
                 }
             }
             catch (Exception ex) {
@@ -393,7 +393,7 @@ namespace DrasaNia {
                 byte[] byTrue = new byte[4] { 1, 0, 0, 0 };
                 byte[] byOut = new byte[4] { 1, 0, 0, 0 };
                 myReceivingSocket.IOControl (IOControlCode.ReceiveAll, byTrue, byOut);
-                drasaNiaMessage myMessage = new drasaNiaMessage(mySendingSocket, myReceivingSocket, (int)myXMLSettings.DRASANIA_USER_BUFFERSIZE, new IPEndPoint(myInternalAddress, (int)myXMLSettings.DRASANIA_USER_PORT));
+                drasaNiaMessage myMessage = new drasaNiaMessage(mySendingSocket, myReceivingSocket, myXMLSettings.DRASANIA_USER_BUFFERSIZE, new IPEndPoint(myInternalAddress, myXMLSettings.DRASANIA_USER_PORT));
                 myReceivingSocket.BeginReceive(myMessage.myBuffer, 0, myMessage.myBuffer.Length, SocketFlags.None, new AsyncCallback(onReceive), myMessage);
             }
             catch (Exception ex) {
@@ -416,30 +416,30 @@ namespace DrasaNia {
                 //Normal CnC95 packet
                 if (!read.Equals(0))
                 {
-                    if (myMessage.myBuffer[29].Equals((byte)'4') && myMessage.myBuffer[30].Equals((byte)0x12))
+                    if (myMessage.myBuffer[29].Equals((byte)'4') && myMessage.myBuffer[30].Equals(0x12))
                     {
                         drasaNiaTray.Icon = new Icon(this.GetType(), "recieving.ico");
 
-                        rawCncPacket a = new rawCncPacket(myMessage.myBuffer);
-                        cncData b = new cncData(myMessage.myBuffer, IPAddress.NetworkToHostOrder(a.UDPLength));
+                        rawCncPacket packet = new rawCncPacket(myMessage.myBuffer);
+                        cncData data = new cncData(myMessage.myBuffer, IPAddress.NetworkToHostOrder(packet.UDPLength));
 
-                        if (a.IPDestAddr.Equals(-1))
+                        if (packet.IPDestAddr.Equals(-1))
                         {
-                            if (new IPAddress((long)(uint)a.IPSrcAddr).Equals(myInternalAddress))
+                            if (new IPAddress((uint)packet.IPSrcAddr).Equals(myInternalAddress))
                             {
                                 foreach (drasaNiaClient myClient in myClientList.ToArray())
                                 {
-                                    myMessage.mySendingSocket.SendTo(b.packetData, myClient.myEndPoint);
+                                    myMessage.mySendingSocket.SendTo(data.packetData, myClient.myEndPoint);
                                 }
                             }
                         }
                         else
                         {
-                            switch (a.dataType)
+                            switch (packet.dataType)
                             {
                                 //GamePacket
                                 case 1:
-                                    string ipAddr = a.dataSender.Split(':')[0].Trim();
+                                    string ipAddr = packet.dataSender.Split(':')[0].Trim();
                                     if (myServerList.addServer(ipAddr))
                                     {
                                         alert("Game Hosted!", ipAddr + " has hosted a game");
@@ -453,7 +453,7 @@ namespace DrasaNia {
                         }
                         drasaNiaTray.Icon = new Icon(this.GetType(), "connected.ico");
                     }
-                    else if (myMessage.myBuffer[28].Equals((byte)'u') && myMessage.myBuffer[29].Equals((byte)'u') && myMessage.myBuffer[30].Equals((byte)'u') && myMessage.myBuffer[31].Equals((byte)'u') && myMessage.myBuffer[32].Equals((byte)1))
+                    else if (myMessage.myBuffer[28].Equals((byte)'u') && myMessage.myBuffer[29].Equals((byte)'u') && myMessage.myBuffer[30].Equals((byte)'u') && myMessage.myBuffer[31].Equals((byte)'u') && myMessage.myBuffer[32].Equals(1))
                     {
                         myPortForwarded = true;
                     }

@@ -19,7 +19,7 @@ namespace DrasaNia
             this.mySendingSocket = ss;
             this.myRecievingSocket = rs;
             this.myBuffer = new Byte[bufferSize];
-            this.myEndPoint = (EndPoint)iep;
+            this.myEndPoint = iep;
         }
         public void resetBuffer()
         {

@@ -12,7 +12,7 @@ namespace DrasaNia
 		public static int getHashCode(byte[] b)
 		{
 			int hash=b[12]+b[13]+b[14]+b[15];
-			hash += +b[16]+b[17]+b[18]+b[19];
+			hash += b[16]+b[17]+b[18]+b[19];
 			hash += (b[20]+b[21])*(b[22]+b[23]); 
 			return hash;
 		}
@@ -85,7 +85,7 @@ namespace DrasaNia
 		public static byte[] getChatMessage(int dst, short port, string sender, string message)
 		{
 			cncNetcodec.packets.encode.chat c = new cncNetcodec.packets.encode.chat(dst, port, sender, message);
-			return (byte[])methods.RawSerialize(c);
+			return methods.RawSerialize(c);
 		}
 
 		/// <summary>
@@ -117,7 +117,7 @@ namespace DrasaNia
 	        {
 	        	// to treat them as unassigned ints
 	        	ushort word16 = (ushort)(((buffer[i]<<8) & 0xFF00)+(buffer[i+1] & 0xFF));
-	        	sum+=(uint)word16;
+	        	sum+=word16;
 	        }
 			
 	        // add ip source
@@ -125,7 +125,7 @@ namespace DrasaNia
 	        {
 	        	// to treat them as unassigned ints
 	        	ushort word16 = (ushort)(((src[i]<<8) & 0xFF00)+(src[i+1] & 0xFF));
-	        	sum+=(uint)word16;
+	        	sum+=word16;
 	        }
 			
 	        // add ip dest
@@ -133,14 +133,14 @@ namespace DrasaNia
 	        {
 	        	// to treat them as unassigned ints
 	        	ushort word16 = (ushort)(((dst[i]<<8) & 0xFF00)+(dst[i+1] & 0xFF));
-	        	sum+=(uint)word16;
+	        	sum+=word16;
 	        }
 	        
 	        // add protocol;
-	        sum += (uint) protocol;
+	        sum += protocol;
 
 	        // add udpLength;
-	        sum += (uint) udpLength;
+	        sum += udpLength;
 
 	        //keep only the last 16 bits of the 32 bit calculated sum and add the carries
 	        while(((sum) >> 16)!=0x0000)
