@@ -458,19 +458,18 @@ namespace DrasaNia {
                         myPortForwarded = true;
                     }
                 }
-                myMessage.resetBuffer();
-                myMessage.myRecievingSocket.BeginReceive(myMessage.myBuffer, 0, myMessage.myBuffer.Length, SocketFlags.None, new AsyncCallback(onReceive), myMessage);
             }
             catch (Exception ex) {
                 debug("OnReceive:" + ex.Message);
-                // A packet that fails to be handled must not end the capture; a closed socket does.
-                if (read >= 0) {
-                    try {
-                        myMessage.resetBuffer();
-                        myMessage.myRecievingSocket.BeginReceive(myMessage.myBuffer, 0, myMessage.myBuffer.Length, SocketFlags.None, new AsyncCallback(onReceive), myMessage);
-                    }
-                    catch (Exception) {
-                    }
+            }
+            // A packet that fails to be handled must not end the capture; a closed socket does.
+            if (read >= 0) {
+                try {
+                    myMessage.resetBuffer();
+                    myMessage.myRecievingSocket.BeginReceive(myMessage.myBuffer, 0, myMessage.myBuffer.Length, SocketFlags.None, new AsyncCallback(onReceive), myMessage);
+                }
+                catch (Exception ex) {
+                    debug("OnReceive:" + ex.Message);
                 }
             }
         }
